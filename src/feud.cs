@@ -673,7 +673,8 @@ public class feud : MonoBehaviour {
         int ind = 0;
 
         int count = 0;
-        int topIndex = 0;
+        int topIndex = -1;
+        int usedIndex = -1;
         numberOfAnswers = answers.Count;
 
         // The board and its arrays have eight slots.
@@ -682,15 +683,15 @@ public class feud : MonoBehaviour {
             numberOfAnswers = 8;
         }
 
-        // Each pass picks the highest vote count strictly below the last accepted count ("used"),
-        // so answers come out in descending order. Because of the strict "used > i" test, when
-        // several answers share a count only the earliest one in the list reaches the board.
+        // Each pass picks the highest vote count that comes after the last accepted answer
+        // ("used" at "usedIndex"): a lower count, or the same count later in the list. So answers
+        // come out in descending order, tied ones in list order, each once.
         while (ind < numberOfAnswers)
         {
             count = 0;
             foreach (int i in votes)
             {
-                if (i > top && used > i)
+                if (i > top && (used > i || (used == i && count > usedIndex)))
                 {
                     top = i;
                     topIndex = count;
@@ -707,15 +708,16 @@ public class feud : MonoBehaviour {
             // An answer needs at least 10% of voters to go on the board, and it scores its rounded
             // share. For example, 7 of 40 voters is 17.5%, worth 18 points, while 3 of 40 is 7.5%
             // and is cut. Later picks are never larger, so setting numberOfAnswers to ind ends the
-            // loop and the board stops at the first cut.
-            if (((float)votes[topIndex] / (float)numberOfVoters) * 100f >= 10f)
+            // loop and the board stops at the first cut, or when no answer is left.
+            if (topIndex >= 0 && ((float)votes[topIndex] / (float)numberOfVoters) * 100f >= 10f)
             {
                 topAnswers[ind] = answers[topIndex];
                 topScores[ind] = Mathf.RoundToInt(((float)votes[topIndex] / (float)numberOfVoters) * 100f);
                 ind++;
                 used = votes[topIndex];
+                usedIndex = topIndex;
                 top = 0;
-                topIndex = 0;
+                topIndex = -1;
             }
             else
             {
