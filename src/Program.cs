@@ -81,6 +81,8 @@ public static class Program {
         root.AddComponent<offlineQuestions>();
         root.AddComponent<TwitchIRC>();
         game = root.AddComponent<feud>();
+        game.masterServer = Environment.GetEnvironmentVariable("FEUD_MASTER_SERVER") ?? game.masterServer;
+        game.surveyURL = Environment.GetEnvironmentVariable("FEUD_SURVEY_URL") ?? game.surveyURL;
         root.AddComponent<UnityMainThreadDispatcher>();
 
         GameObject answer = Thing("Answer");

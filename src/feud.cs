@@ -11,6 +11,9 @@ public class feud : MonoBehaviour {
 
     public int VERSION;
 
+    public String masterServer = "203.0.113.10";
+    public String surveyURL = "http://survey.example/twitchFeud/get.php";
+
     private TwitchIRC twitchIRC;
     public offlineQuestions offQuestion;
 
@@ -483,7 +486,7 @@ public class feud : MonoBehaviour {
         else
         {
             //test connection to web server.  If sucessful use web questions, if non use local questions
-            Ping pingMasterServer = new Ping("203.0.113.10");
+            Ping pingMasterServer = new Ping(masterServer);
 
             float startTime = Time.time;
             // Online questions are used only if the ping completes within 5 seconds. Otherwise the
@@ -498,11 +501,11 @@ public class feud : MonoBehaviour {
                 WWW w;
                 if (allowTwitchVoting)
                 {
-                    w = new WWW("http://survey.example/twitchFeud/get.php?question");
+                    w = new WWW(surveyURL + "?question");
                 }
                 else
                 {
-                    w = new WWW("http://survey.example/twitchFeud/get.php?question&limitToAnswered");
+                    w = new WWW(surveyURL + "?question&limitToAnswered");
                 }
 
                 yield return w;
@@ -539,7 +542,7 @@ public class feud : MonoBehaviour {
                     syncDely = 0;
                     if (!offlineQuestions)
                     {
-                        WWW w = new WWW("http://survey.example/twitchFeud/get.php?answer="+questionID);
+                        WWW w = new WWW(surveyURL + "?answer="+questionID);
                         yield return w;
                         // StringSplitOptions.None keeps empty lines so positions stay fixed. Lines
                         // 0-7 are "ANSWER COUNT" pairs, where an empty line means no answer in
@@ -733,7 +736,7 @@ public class feud : MonoBehaviour {
             int i = 0;
             foreach (String s in answers)
             {
-                WWW w = new WWW("http://survey.example/twitchFeud/get.php?add=" + questionID + "&votes=" + votes[i] + "&answer=" + WWW.EscapeURL(answers[i]) + "&version="+VERSION);
+                WWW w = new WWW(surveyURL + "?add=" + questionID + "&votes=" + votes[i] + "&answer=" + WWW.EscapeURL(answers[i]) + "&version="+VERSION);
                 yield return w;
                 Debug.Log(w.text);
                 i++;

@@ -17,7 +17,6 @@ public static class Game
         File.WriteAllText(prefs, settings);
         Environment.SetEnvironmentVariable("PLAYERPREFS", prefs);
         Program.Load();
-        Engine.Step();
         return Program.game;
     }
 
@@ -26,13 +25,17 @@ public static class Game
     public static void Until(Func<bool> condition, double seconds = 30)
     {
         DateTime end = DateTime.Now.AddSeconds(seconds);
-        while (!condition() && DateTime.Now < end)
+        do
         {
             Engine.Step();
             Thread.Sleep(10);
         }
+        while (!condition() && DateTime.Now < end);
         Assert.True(condition(), "timed out");
     }
+
+    // The repository's folder, found from the tests' output folder.
+    public static string Root => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
 
     public static string[] Board(feud game) =>
         Enumerable.Range(0, game.numberOfAnswers).Select(i => game.topAnswers[i] + " " + game.topScores[i]).ToArray();

@@ -20,6 +20,7 @@ public class LocalGameTests
     public void StartShowsTheNamesAndARoundOfALocalQuestionWithMusic()
     {
         feud game = Game.Start("p1Name=Alice\np2Name=Bob\n");
+        Engine.Step();
         AudioSource music = game.GetComponent<AudioSource>();
         Assert.True(music.isPlaying);
 
@@ -38,6 +39,7 @@ public class LocalGameTests
     {
         HashSet<string> seen = new HashSet<string>();
         feud game = Game.Start("");
+        Engine.Step();
         for (int round = 0; round < 300 && seen.Count < boards.Count; round++)
         {
             Assert.Equal(boards[game.question], string.Join(",", Game.Board(game)));
