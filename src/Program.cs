@@ -79,7 +79,8 @@ public static class Program {
         GameObject root = Thing("Game");
         root.AddComponent<AudioSource>().clip = new AudioClip { name = "music" };
         root.AddComponent<offlineQuestions>();
-        root.AddComponent<TwitchIRC>();
+        TwitchIRC twitchIRC = root.AddComponent<TwitchIRC>();
+        twitchIRC.server = Environment.GetEnvironmentVariable("FEUD_IRC_SERVER") ?? twitchIRC.server;
         game = root.AddComponent<feud>();
         game.masterServer = Environment.GetEnvironmentVariable("FEUD_MASTER_SERVER") ?? game.masterServer;
         game.surveyURL = Environment.GetEnvironmentVariable("FEUD_SURVEY_URL") ?? game.surveyURL;
