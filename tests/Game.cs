@@ -14,6 +14,7 @@ public static class Game
 
     public static feud Start(string settings)
     {
+        log.GetStringBuilder().Clear();
         File.WriteAllText(prefs, settings);
         Environment.SetEnvironmentVariable("PLAYERPREFS", prefs);
         Program.Load();
