@@ -63,7 +63,7 @@ public class ChatTests : IClassFixture<ChatServer>
     public void ViewersVoteInChatAndTheBoardIsBuiltFromTheirVotes()
     {
         Viewer[] viewers = Enumerable.Range(1, 4).Select(i => new Viewer("voter" + i, "#streamer1")).ToArray();
-        feud game = Game.Start("twitchVote=1\nvotingTime=2\nstreamDelay=1\ntwitchName=Streamer1\ntwitchOauth=oauth:feudlocal\n");
+        feud game = Game.Start("twitchVote=1\nvotingTime=3\nstreamDelay=1\ntwitchName=Streamer1\ntwitchOauth=oauth:feudlocal\n");
         // Nobody votes in the first period, so voting opens again.
         Game.Until(() => viewers[0].Saw("VOTING OPEN: \"" + game.question) >= 2, 20);
         string[] votes = { "#vote big dog", "#vote BigDog", "#vote cat", "#vote mouse" };
