@@ -36,13 +36,13 @@ public class TwitchIRC : MonoBehaviour {
     // Runs on its own thread: feud.chat gets each message of the channel from here.
     private void Listen(StreamReader reader, feud game)
     {
+        // ":nick!user@host PRIVMSG #channel :message"
+        String privmsg = " PRIVMSG " + channel + " :";
         try
         {
             String line;
             while ((line = reader.ReadLine()) != null)
             {
-                // ":nick!user@host PRIVMSG #channel :message"
-                String privmsg = " PRIVMSG " + channel + " :";
                 int at = line.IndexOf(privmsg, StringComparison.OrdinalIgnoreCase);
                 if (line.StartsWith("PING"))
                 {
