@@ -156,8 +156,16 @@ public class feud : MonoBehaviour {
         if(message.Contains("#vote") && votingOpen)
         {
             // Votes are normalised by dropping the tag and all spaces and upper-casing, so "#vote
-            // big dog" and "#vote BigDog" both count for "BIGDOG".
-            vote(message.Replace("#vote",String.Empty).Replace(" ",String.Empty).ToUpper(),user);
+            // big dog" and "#vote BigDog" both count for "BIGDOG". StartVote reads and replaces
+            // the vote lists on the main thread, so the vote is queued there too, and counted only
+            // if voting is still open.
+            UnityMainThreadDispatcher.Enqueue(() =>
+            {
+                if (votingOpen)
+                {
+                    vote(message.Replace("#vote",String.Empty).Replace(" ",String.Empty).ToUpper(),user);
+                }
+            });
         }
         else if (message.Contains("#answer"))
         {
@@ -167,10 +175,14 @@ public class feud : MonoBehaviour {
             if (player1Turn && String.Equals(player1, user, StringComparison.CurrentCultureIgnoreCase))
             {
                 // answer() changes UI objects and starts coroutines, which Unity only allows on
-                // the main thread, so it is queued through the dispatcher.
+                // the main thread, so it is queued through the dispatcher. Like the answer box, it
+                // is taken only while the box is shown.
                 UnityMainThreadDispatcher.Enqueue(() =>
                 {
-                    answer(message.Replace("#answer", String.Empty).Replace(" ", String.Empty).ToUpper());
+                    if (answer_Holder.activeInHierarchy)
+                    {
+                        answer(message.Replace("#answer", String.Empty).Replace(" ", String.Empty).ToUpper());
+                    }
                 });
 
             }
@@ -178,7 +190,10 @@ public class feud : MonoBehaviour {
             {
                 UnityMainThreadDispatcher.Enqueue(() =>
                 {
-                    answer(message.Replace("#answer", String.Empty).Replace(" ", String.Empty).ToUpper());
+                    if (answer_Holder.activeInHierarchy)
+                    {
+                        answer(message.Replace("#answer", String.Empty).Replace(" ", String.Empty).ToUpper());
+                    }
                 });
             }
         }

@@ -44,7 +44,7 @@ public sealed class Viewer : IDisposable
                     lock (lines) lines.Add(line);
                 }
             }
-            catch (IOException) { }
+            catch (Exception) { } // closed by Dispose
         }) { IsBackground = true }.Start();
         writer.WriteLine($"PASS oauth:feudlocal\r\nNICK {nick}\r\nUSER {nick} 8 * :{nick}\r\nJOIN {channel}");
         Game.Until(() => Saw(" 366 ") > 0, 10);
@@ -84,7 +84,7 @@ public class ChatTests : IClassFixture<ChatServer>
     }
 
     [Fact]
-    public void OnlyThePlayerWhoseTurnItIsAnswersFromChat()
+    public void OnlyThePlayerWhoseTurnItIsAnswersFromChatWhileTheAnswerBoxIsShown()
     {
         using Viewer player = new Viewer("alice", "#streamer2"), other = new Viewer("bob", "#streamer2");
         feud game = Game.Start("p1Name=ALICE\ntwitchName=streamer2\ntwitchOauth=oauth:feudlocal\n");
@@ -96,6 +96,11 @@ public class ChatTests : IClassFixture<ChatServer>
         Assert.Equal(game.topAnswers[0], game.displayAnswers[0].text);
         Assert.Equal(game.topScores[0], game.p1_score);
         Assert.False(game.answersFound[1]);
+        // A guess during the reveal, with the answer box hidden, is not taken.
+        player.Say("#answer nothing");
+        Game.Until(() => Game.log.ToString().Contains("#answer nothing alice"), 5);
+        Game.Until(() => Game.AnswerShown);
+        Assert.Equal(0, game.strikes);
     }
 
     [Fact]
