@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The engine is one a process, so the tests run one at a time.
+// There is one engine per process, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Starts the game as Program does and runs its frames.
